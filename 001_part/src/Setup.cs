@@ -34,7 +34,7 @@ public static class Setup {
                 string target = Path.GetFullPath(Path.Combine(destination, name.Replace('/', Path.DirectorySeparatorChar)));
                 // The trailing separator keeps a sibling from passing. For example,
                 // "C:\Ixlera2\x" does not start with "C:\Ixlera\".
-                if (!target.StartsWith(destination.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase)) throw new IOException("Ruta inválida.");
+                if (!target.StartsWith(destination.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) throw new IOException("Ruta inválida.");
                 // This walks from the file's folder up to the destination itself. The length bound
                 // stops the walk before it reaches ancestors of the destination.
                 for (var folder = new DirectoryInfo(Path.GetDirectoryName(target)); folder != null && folder.FullName.Length >= destination.Length; folder = folder.Parent)

@@ -1,0 +1,2 @@
+-- Stand-in for the game client's init.lua.
+print("Ixlera")
