@@ -169,6 +169,7 @@ public class Launcher : Form {
   private Label PageLabel(string text,int x,int y,int width,int height,float size,Color color) { var label=new Label { Text=text, Bounds=new Rectangle(x,y,width,height), ForeColor=color, BackColor=Color.Transparent, Font=new Font("Segoe UI",size), AutoEllipsis=true }; page.Controls.Add(label); return label; }
   private void BuildCalendar(List<CalendarEntry> testEntries=null) {
     var culture=CultureInfo.GetCultureInfo("es-CL"); string monthName=culture.DateTimeFormat.GetMonthName(calendarMonth); monthName=char.ToUpper(monthName[0])+monthName.Substring(1);
+    PageLabel(calendarFeedState,330,24,page.Width-466,22,9,Color.FromArgb(173,190,205));
     PageLabel(monthName+" de "+calendarYear,20,13,650,38,21,gold);
     // Navigation is limited to November (11) and December (12): back is enabled only in December
     // and forward only in November.
