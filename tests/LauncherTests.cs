@@ -94,6 +94,7 @@ public class LauncherTests {
             Go(launcher, "Calendario");
             Assert.Contains(PageTexts(launcher), text => text.EndsWith("\nFiesta de prueba"));
             Assert.Contains("Calendario sincronizado con el servidor", PageTexts(launcher));
+            Assert.IsType<CalendarImageButton>(Field<Panel>(launcher, "page").Controls.OfType<Button>().Single(b => Equals(b.Tag, new DateTime(year, 12, 24))));
             feedYear = year + 1;
             var refresh = (Task)typeof(Launcher).GetMethod("RefreshCalendarEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(launcher, null);
             Pump(() => refresh.IsCompleted);
