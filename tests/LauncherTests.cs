@@ -53,6 +53,7 @@ public class LauncherTests {
             Assert.Equal(Updater.Hash(Path.Combine(source, "init.lua")), Updater.Hash(Path.Combine(settings.client_directory, "init.lua")));
             Assert.True(File.Exists(Path.Combine(settings.client_directory, "Ixlera.exe")));
             Assert.Equal("2.0", Updater.Json.Deserialize<Settings>(File.ReadAllText(Path.Combine(Home, "launcher.json"))).installed_version);
+            Assert.Equal(100, Field<ProgressBar>(launcher, "progress").Value);
 
             File.WriteAllText(Path.Combine(source, "init.lua"), "-- cambiado");
             release.version = "2.1"; release.files[1].size = new FileInfo(Path.Combine(source, "init.lua")).Length;

@@ -280,7 +280,7 @@ public class Launcher : Form {
   private async Task Check(){
     // Every check starts from not ready with no pending changes. If the check fails, Play stays
     // disabled.
-    if(busy)return; ready=false;changes.Clear();State(true,"Comprobando actualizaciones…"); play.Text="COMPROBANDO…";progress.Style=ProgressBarStyle.Marquee;
+    if(busy)return; ready=false;changes.Clear();State(true,"Comprobando actualizaciones…"); play.Text="COMPROBANDO…";progress.Style=ProgressBarStyle.Marquee;progress.Value=0;
     try{
       if(string.IsNullOrWhiteSpace(config.manifest_url)){
         if(!File.Exists(Path.Combine(config.client_directory,config.executable))) throw new FileNotFoundException("Falta el cliente y no hay canal de instalación configurado.");
@@ -297,9 +297,9 @@ public class Launcher : Form {
       // The client counts as up to date only when no file differs and no file on the removal list
       // still exists. Only then is the installed version saved.
       if(changes.Count==0&&!(release.removed??new List<string>()).Any(p=>File.Exists(Updater.Target(config.client_directory,p)))){ready=true;play.Text="JUGAR";config.installed_version=release.version;SaveSettings();version.Text="CLIENTE ACTUALIZADO  ·  "+release.version;State(false,"Todo listo. Tu cliente está actualizado.");return;}
-      play.Text=File.Exists(Path.Combine(config.client_directory,config.executable))?"ACTUALIZAR":"INSTALAR"; State(false,changes.Count+" archivos pendientes · versión "+release.version);
+      play.Text=File.Exists(Path.Combine(config.client_directory,config.executable))?"ACTUALIZAR":"INSTALAR"; State(false,changes.Count+" archivos pendientes · versión "+release.version); progress.Style=ProgressBarStyle.Continuous;
       await Install();
-    }catch(Exception ex){Log(ex);play.Text="REINTENTAR";changes.Clear();ready=false;State(false,"No se pudo comprobar: "+UpdateErrors.Describe(ex));}finally{progress.Style=ProgressBarStyle.Continuous;progress.Value=0;}
+    }catch(Exception ex){Log(ex);play.Text="REINTENTAR";changes.Clear();ready=false;State(false,"No se pudo comprobar: "+UpdateErrors.Describe(ex));}finally{progress.Style=ProgressBarStyle.Continuous;if(!ready)progress.Value=0;}
   }
   private void SaveSettings() {
     string path=Path.Combine(home,"launcher.json"), temporary=path+".tmp";
